@@ -326,11 +326,10 @@ namespace OffHours
 					// in progress can still be found.
 					string rp = "[Subject]='" + OffHoursRecurringAppointment + "'" + "  And [Start] >= '" + DateTime.Now.Date.ToString("g") + "'";
 					oAppItems = oItems.Restrict(rp);
-					// At most 60 occurrences are examined, because the loop runs while i < iCount.
-					// With 3 matches, items 1 and 2 are checked.
-					int iCount = 61;
+					// At most 60 occurrences are examined, items 1 to iCount of the 1-based list.
+					int iCount = 60;
 					if (oAppItems.Count < iCount) { iCount = oAppItems.Count; }
-					for (int i = 1; i < iCount; i++)
+					for (int i = 1; i <= iCount; i++)
 					{
 						oAppItem = null;
 						try { oAppItem = oAppItems[i] as outl.AppointmentItem; }
@@ -416,7 +415,7 @@ namespace OffHours
 				if (key != null)
 				{
 					double dValue = -1.0;
-					try { dValue = Convert.ToDouble(key.GetValue(ValueName)); key.Close(); }
+					try { dValue = Convert.ToDouble(key.GetValue(ValueName, -1)); key.Close(); }
 					catch { ;}
 					if (dValue >= 0)
 					{
