@@ -104,7 +104,8 @@ namespace Microsoft.Office.Interop.Outlook
 
 	/// <summary>
 	/// A live view over a folder's items: each read sees the folder as it is now, expanded into
-	/// occurrences when IncludeRecurrences is set, then sorted and restricted.
+	/// occurrences when IncludeRecurrences is set, then sorted. Restrict keeps the matches of that
+	/// moment.
 	/// </summary>
 	public class Items
 	{
@@ -141,13 +142,13 @@ namespace Microsoft.Office.Interop.Outlook
 		}
 
 		/// <summary>
-		/// Keeps the items that meet every clause [Property] op 'value' of the filter, on Subject
-		/// (without regard to case) and Start (a date in the current culture).
+		/// Returns the items that meet every clause [Property] op 'value' of the filter now, on
+		/// Subject (without regard to case) and Start (a date in the current culture).
 		/// </summary>
 		public Items Restrict(string Filter)
 		{
 			MatchCollection clauses = Regex.Matches(Filter, @"\[(\w+)\]\s*(<>|<=|>=|=|<|>)\s*'([^']*)'");
-			return new Items(oFolder, () => View().Where(o =>
+			List<object> matches = View().Where(o =>
 			{
 				AppointmentItem a = o as AppointmentItem;
 				return a != null && clauses.Cast<Match>().All(m =>
@@ -156,7 +157,8 @@ namespace Microsoft.Office.Interop.Outlook
 					int c = m.Groups[1].Value == "Start" ? a.Start.CompareTo(DateTime.Parse(m.Groups[3].Value)) : string.Compare(a.Subject, m.Groups[3].Value, true);
 					return op == "=" ? c == 0 : op == "<>" ? c != 0 : op == "<" ? c < 0 : op == "<=" ? c <= 0 : op == ">" ? c > 0 : c >= 0;
 				});
-			}));
+			}).ToList();
+			return new Items(oFolder, () => matches);
 		}
 	}
 

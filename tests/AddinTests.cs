@@ -74,11 +74,12 @@ public class AddinTests
 		return oModule;
 	}
 
-	static outl._MailItem Send(outl._Application oApp, string sSubject)
+	static outl._MailItem Send(outl._Application oApp, string sSubject, Action<outl._MailItem> set = null)
 	{
 		outl._MailItem oMail = oApp.CreateMail();
 		oMail.To = "someone@example.com";
 		oMail.Subject = sSubject;
+		if (set != null) { set(oMail); }
 		oMail.Send();
 		return oMail;
 	}
@@ -89,16 +90,19 @@ public class AddinTests
 		catch { return false; }
 	}
 
-	static List<string> Menu(AddinModule oModule, outl.MAPIFolder oFolder, params object[] items)
+	static outl.Selection Select(outl.MAPIFolder oFolder, params object[] items)
 	{
-		outl.Selection oSel = new outl.Selection(new outl.Explorer { CurrentFolder = oFolder }, items);
-		return oModule.OnContextMenu("Outlook.Explorer.ContextMenuMailItem", ADXRibbons.olRibbonExplorer, oSel).Select(c => c.Caption).ToList();
+		return new outl.Selection(new outl.Explorer { CurrentFolder = oFolder }, items);
 	}
 
-	static void ClickSendNow(AddinModule oModule, outl.MAPIFolder oFolder, object item)
+	static List<ADXRibbonControl> Menu(AddinModule oModule, outl.Selection oSel)
 	{
-		outl.Selection oSel = new outl.Selection(new outl.Explorer { CurrentFolder = oFolder }, item);
-		oModule.OnAction(oModule.OnContextMenu("Outlook.Explorer.ContextMenuMailItem", ADXRibbons.olRibbonExplorer, oSel).Single(c => c.Caption == "Send now").Id, oSel);
+		return oModule.OnContextMenu("Outlook.Explorer.ContextMenuMailItem", ADXRibbons.olRibbonExplorer, oSel);
+	}
+
+	static void ClickSendNow(AddinModule oModule, outl.Selection oSel)
+	{
+		oModule.OnAction(Menu(oModule, oSel).Single(c => c.Caption == "Send now").Id, oSel);
 	}
 
 	/// <summary>
@@ -190,16 +194,8 @@ public class AddinTests
 	{
 		outl._Application oApp = Mailbox(Daily(dtNow.AddHours(2)));
 		Start(oApp);
-		outl._MailItem oUrgent = oApp.CreateMail();
-		oUrgent.To = "someone@example.com";
-		oUrgent.Subject = "Urgent";
-		oUrgent.Importance = outl.OlImportance.olImportanceHigh;
-		oUrgent.Send();
-		outl._MailItem oScheduled = oApp.CreateMail();
-		oScheduled.To = "someone@example.com";
-		oScheduled.Subject = "Later";
-		oScheduled.DeferredDeliveryTime = dtNow.AddDays(3);
-		oScheduled.Send();
+		outl._MailItem oUrgent = Send(oApp, "Urgent", m => m.Importance = outl.OlImportance.olImportanceHigh);
+		outl._MailItem oScheduled = Send(oApp, "Later", m => m.DeferredDeliveryTime = dtNow.AddDays(3));
 		Assert.True(oUrgent.Sent);
 		Assert.Equal("Urgent", oUrgent.Subject);
 		Assert.Equal("Later", oScheduled.Subject);
@@ -214,9 +210,9 @@ public class AddinTests
 		AddinModule oModule = Start(oApp);
 		outl._MailItem oMail = Send(oApp, "Hello");
 		outl.MAPIFolder oOutbox = Folder(oApp, outl.OlDefaultFolders.olFolderOutbox);
-		Assert.Contains("Send now", Menu(oModule, oOutbox, oMail));
-		Assert.DoesNotContain("Send now", Menu(oModule, Folder(oApp, outl.OlDefaultFolders.olFolderDrafts), oMail));
-		Assert.DoesNotContain("Send now", Menu(oModule, oOutbox, oMail, Send(oApp, "Other")));
+		Assert.Contains(Menu(oModule, Select(oOutbox, oMail)), c => c.Caption == "Send now");
+		Assert.DoesNotContain(Menu(oModule, Select(Folder(oApp, outl.OlDefaultFolders.olFolderDrafts), oMail)), c => c.Caption == "Send now");
+		Assert.DoesNotContain(Menu(oModule, Select(oOutbox, oMail, Send(oApp, "Other"))), c => c.Caption == "Send now");
 	}
 
 	[Fact]
@@ -225,7 +221,7 @@ public class AddinTests
 		outl._Application oApp = Mailbox(Daily(dtNow.AddHours(2)));
 		AddinModule oModule = Start(oApp);
 		outl._MailItem oMail = Send(oApp, "Hello");
-		List<string> texts = Answer(() => ClickSendNow(oModule, Folder(oApp, outl.OlDefaultFolders.olFolderOutbox), oMail), "Yes");
+		List<string> texts = Answer(() => ClickSendNow(oModule, Select(Folder(oApp, outl.OlDefaultFolders.olFolderOutbox), oMail)), "Yes");
 		Assert.Contains("[OffHours DEMO] Hello", texts.Single());
 		Assert.True(oMail.Sent);
 		Assert.Equal(Folder(oApp, outl.OlDefaultFolders.olFolderSentMail), oMail.Parent);
@@ -240,7 +236,7 @@ public class AddinTests
 		AddinModule oModule = Start(oApp);
 		outl._MailItem oMail = Send(oApp, "Hello");
 		outl.MAPIFolder oOutbox = Folder(oApp, outl.OlDefaultFolders.olFolderOutbox);
-		Answer(() => ClickSendNow(oModule, oOutbox, oMail), "No");
+		Answer(() => ClickSendNow(oModule, Select(oOutbox, oMail)), "No");
 		Assert.Equal(oOutbox, oMail.Parent);
 		Assert.Equal(dtNow.AddHours(2), oMail.DeferredDeliveryTime);
 	}
@@ -252,7 +248,7 @@ public class AddinTests
 		AddinModule oModule = Start(oApp);
 		outl._MailItem oMail = Send(oApp, "Hello");
 		oMail.To = "";
-		List<string> texts = Answer(() => ClickSendNow(oModule, Folder(oApp, outl.OlDefaultFolders.olFolderOutbox), oMail), "Yes", "OK");
+		List<string> texts = Answer(() => ClickSendNow(oModule, Select(Folder(oApp, outl.OlDefaultFolders.olFolderOutbox), oMail)), "Yes", "OK");
 		Assert.Contains("name", texts.Last());
 		Assert.False(oMail.Sent);
 		Assert.Equal(dtNow.AddHours(2), oMail.DeferredDeliveryTime);
