@@ -101,7 +101,7 @@ namespace OffHours
 		const string OffHoursCalendarFolderName = "AllowedToSend";
 		const string OffHoursRecurringAppointment = "AllowedToSend";
 		Microsoft.Win32.RegistryKey rkey = Registry.CurrentUser;
-		string sDefaultCalenarFolderPath = "Calendar";
+		string sDefaultCalendarFolderPath = "Calendar";
 		const string sPropValue = "HandledByOffHoursAddin";
 		string sOutboxFolderEntryID = null;
 		outl.MAPIFolder oDrafts = null, OffHoursCalFolder = null, oCalendar = null;
@@ -178,7 +178,7 @@ namespace OffHours
 				if (oCalFolder != null)
 				{
 					oCalendar = oCalFolder;
-					sDefaultCalenarFolderPath = oCalFolder.FolderPath;
+					sDefaultCalendarFolderPath = oCalFolder.FolderPath;
 					try { oFolders = oCalFolder.Folders; }
 					catch { ;}
 					if (oFolders != null)
@@ -234,7 +234,7 @@ namespace OffHours
 				}
 				else
 				{
-					string msg = "Cannot create folder '" + sDefaultCalenarFolderPath + @"\" + OffHoursCalendarFolderName + "'.";
+					string msg = "Cannot create folder '" + sDefaultCalendarFolderPath + @"\" + OffHoursCalendarFolderName + "'.";
 					DialogResult dlgres = MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 				oCalFolder = null;
@@ -498,8 +498,8 @@ namespace OffHours
 			{
 				DateTime dtDeferredDeliveryTime = Mail.DeferredDeliveryTime;
 				outl.PropertyAccessor oMailItemPA = Mail.PropertyAccessor;
-				string sOldDefTimeValue = null;
-				try { sOldDefTimeValue = oMailItemPA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E") as string; }
+				string sOldPropValue = null;
+				try { sOldPropValue = oMailItemPA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E") as string; }
 				catch { ;}
 
 				// Only unsent items that still carry a deferral are acted on.
@@ -508,9 +508,9 @@ namespace OffHours
 					bool bCanContinue = true;
 					if (blnShowWarning)
 					{
-						string sMsg3 = "Are you sure you want to send this message now?";
-						if (!string.IsNullOrEmpty(Mail.Subject)) { sMsg3 = "Are you sure you want to send the message" + "\r" + "with subject \"" + Mail.Subject.Replace('"', '"') + "\" now?"; }
-						DialogResult dr = MessageBox.Show(sMsg3, "OffHours", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
+						string sMsg = "Are you sure you want to send this message now?";
+						if (!string.IsNullOrEmpty(Mail.Subject)) { sMsg = "Are you sure you want to send the message" + "\r" + "with subject \"" + Mail.Subject.Replace('"', '"') + "\" now?"; }
+						DialogResult dr = MessageBox.Show(sMsg, "OffHours", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
 						bCanContinue = (dr == DialogResult.Yes);
 					}
 					if (!bCanContinue)
@@ -523,10 +523,10 @@ namespace OffHours
 						// Clearing the deferral and keeping the marker makes ItemSend pass this
 						// item through, deleting the marker instead of deferring the item again.
 						Mail.DeferredDeliveryTime = noDelay;
-						string sNewDefTimeValue = null;
-						try { sNewDefTimeValue = oMailItemPA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E") as string; }
+						string sNewPropValue = null;
+						try { sNewPropValue = oMailItemPA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E") as string; }
 						catch { ;}
-						if (sNewDefTimeValue == null)
+						if (sNewPropValue == null)
 						{
 							try { oMailItemPA.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E", sPropValue); }
 							catch { ;}
@@ -553,7 +553,7 @@ namespace OffHours
 							// If Send fails, the original deferral and the previous marker state
 							// are restored and saved, so the item stays held as before.
 							Mail.DeferredDeliveryTime = dtDeferredDeliveryTime;
-							if (sOldDefTimeValue == null)
+							if (sOldPropValue == null)
 							{
 								try { oMailItemPA.DeleteProperty("http://schemas.microsoft.com/mapi/proptag/0x6555001E"); }
 								catch { ;}
