@@ -224,7 +224,7 @@ namespace OffHours
 								if (oAppItems.Count < 1)
 								{
 									string msg = "Cannot create recurring appointment '" + OffHoursRecurringAppointment + "'.";
-									DialogResult dlgres = MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
+									MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
 							}
 							oAppItems = null;
@@ -235,7 +235,7 @@ namespace OffHours
 				else
 				{
 					string msg = "Cannot create folder '" + sDefaultCalendarFolderPath + @"\" + OffHoursCalendarFolderName + "'.";
-					DialogResult dlgres = MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 				oCalFolder = null;
 				OlNameSpace = null;
@@ -351,7 +351,7 @@ namespace OffHours
 							// A matching item that is not an AppointmentItem ends the search
 							// without any deferral.
 							string msg = "There is no '" + OffHoursRecurringAppointment + "' recurring appointment in the folder '" + OffHoursCalFolder.FolderPath + "'.";
-							DialogResult dlgres = MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
+							MessageBox.Show(msg, "OffHours", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							break;
 						}
 					}
@@ -442,9 +442,7 @@ namespace OffHours
 				this.adxRibbonContextMenuButton.Visible = false;
 				sSrcFID = null;
 				outl.Selection oSel = null;
-                object ocomsel = null;
-                try { ocomsel = e.Context; oSel = ocomsel as outl.Selection; } catch { ;}
-                ocomsel = null;
+				try { oSel = e.Context as outl.Selection; } catch { ;}
 				if (oSel != null && oSel.Count == 1)
 				{
 					outl.MAPIFolder oF = null;
